@@ -285,7 +285,7 @@ namespace HeadSets.Plantronics
 
         private void OnCallStateChangedInCallEventSink(int state)
         {
-            var callState = Enum.TryParse(state.ToString(CultureInfo.InvariantCulture), out CallState wk) ? wk.ToString() : state.ToString(CultureInfo.InvariantCulture);
+            var callState = Enum.TryParse(state.ToString(CultureInfo.InvariantCulture), out CallState parsed) ? parsed.ToString() : state.ToString(CultureInfo.InvariantCulture);
 
             Logging.WriteTrace(Tag, $"{nameof(OnCallStateChangedInCallEventSink)}: State = {callState}");
 
@@ -301,7 +301,7 @@ namespace HeadSets.Plantronics
 
         private void OnCallStateChangedInSessionManagerEventSink(int state)
         {
-            var callState = Enum.TryParse(state.ToString(CultureInfo.InvariantCulture), out CallState wk) ? wk.ToString() : state.ToString(CultureInfo.InvariantCulture);
+            var callState = Enum.TryParse(state.ToString(CultureInfo.InvariantCulture), out CallState parsed) ? parsed.ToString() : state.ToString(CultureInfo.InvariantCulture);
 
             Logging.WriteTrace(Tag, $"{nameof(OnCallStateChangedInSessionManagerEventSink)}: State = {callState}");
 
@@ -328,7 +328,7 @@ namespace HeadSets.Plantronics
 
         private void OnDeviceStateChanged(int state)
         {
-            var devState = Enum.TryParse(state.ToString(CultureInfo.InvariantCulture), out DeviceState wk) ? wk.ToString() : state.ToString(CultureInfo.InvariantCulture);
+            var devState = Enum.TryParse(state.ToString(CultureInfo.InvariantCulture), out DeviceState parsed) ? parsed.ToString() : state.ToString(CultureInfo.InvariantCulture);
 
             Logging.WriteTrace(Tag, $"{nameof(OnDeviceStateChanged)}: State = {devState}");
 
