@@ -36,8 +36,8 @@ namespace PlantronicsHub
         // The headset plugged in, null when none
         public static Headset Device { get; private set; } = new Headset();
 
-        // The session's call events (1: accept call), the Hub's call states (8: call ended), a headset plugged in or out (1: added, 2: removed)
-        public static event Action<int> SessionCallStateChanged, CallStateChanged, DeviceStateChanged;
+        // The call events (1: accept call), the session manager's call states (8: call ended), a headset plugged in or out (1: added, 2: removed)
+        public static event Action<int> CallStateChanged, SessionCallStateChanged, DeviceStateChanged;
 
         public static event Action Stopped;
 
@@ -88,13 +88,13 @@ namespace PlantronicsHub
                 case LineState.Ringing:
                     {
                         Device.State = LineState.InCall;
-                        SessionCallStateChanged?.Invoke(1);
+                        CallStateChanged?.Invoke(1);
                         break;
                     }
                 case LineState.InCall:
                     {
                         Device.State = LineState.Idle;
-                        CallStateChanged?.Invoke(8);
+                        SessionCallStateChanged?.Invoke(8);
                         break;
                     }
             }

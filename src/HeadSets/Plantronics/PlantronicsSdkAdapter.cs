@@ -122,9 +122,9 @@ namespace HeadSets.Plantronics
 
         private void Raise(EventType type, int status) => CallbackEvent?.Invoke(type, new CallbackEventArgs(status));
 
-        private void OnSessionCallStateChanged(int state) => Raise(EventType.CALL_STATE_CHANGED_IN_CALL_EVENTSINK, state);
+        private void OnCallStateChanged(int state) => Raise(EventType.CALL_STATE_CHANGED_IN_CALL_EVENTSINK, state);
 
-        private void OnCallStateChanged(int state) => Raise(EventType.CALL_STATE_CHANGED_IN_SESSIONMANAGER_EVENTSINK, state);
+        private void OnSessionCallStateChanged(int state) => Raise(EventType.CALL_STATE_CHANGED_IN_SESSIONMANAGER_EVENTSINK, state);
 
         private void OnDeviceStateChanged(int state) => Raise(EventType.DEVICE_STATE_CHANGED, state);
 
