@@ -8,7 +8,7 @@ using static HeadSets.HeadSetExEventKind;
 
 namespace HeadSets.Tests
 {
-    // The adapter and the Hub stand-in are one per process: the jobs run one after another in this class.
+    // The adapter and the Hub stand-in are one per process: the tests run one after another in this class.
     public class PlantronicsHeadSetTests : IDisposable
     {
         private static readonly string IniPath = Path.Combine(AppContext.BaseDirectory, "HeadSets.ini");
